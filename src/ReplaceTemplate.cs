@@ -11,7 +11,6 @@ using SolidWorks.Interop.swconst;
 
 using CheckEnvironment;
 
-using Interop.Office.Core;
 using MD_SW_ConnectSW;
 using ReplaceDrawingTemplate.Models;
 using Properties = ReplaceDrawingTemplate.Properties;
