@@ -625,10 +625,12 @@ internal class ReplaceTemplate : Form
                             var erro = -1;
                             var swModel1 = swApp.OpenDoc6(filePath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref warn, ref erro);
 
-                            // A part that cannot be opened gets no status or error text, so it
-                            // does not appear in the failure summary.
+                            // A part that cannot be opened is marked as failed with its error text,
+                            // as a drawing that cannot be opened is.
                             if (swModel1 == null)
                             {
+                                file.Status = SwFileState.Fail;
+                                file.ErrorText = "文件【" + file.FullName + "】没有打开成功！";
                                 continue;
                             }
                             // AddOnePartProperty closes the source part and returns false for a
@@ -651,9 +653,9 @@ internal class ReplaceTemplate : Form
                                             // becomes "*\b.sldprt.old*", and removing the first
                                             // two characters leaves "b.sldprt.old*". It is
                                             // searched only in the part's own folder.
-                                            var lastStr = "*" + filePath.Substring(filePath.LastIndexOf("\\")) + ".old*";
+                                            var lastStr = "*" + filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar)) + ".old*";
                                             lastStr = lastStr.Remove(0, 2);
-                                            var colInfos = Directory.GetFiles(filePath.Remove(filePath.LastIndexOf("\\")), lastStr);
+                                            var colInfos = Directory.GetFiles(filePath.Remove(filePath.LastIndexOf(Path.DirectorySeparatorChar)), lastStr);
                                             var count = 0;
                                             var ba2 = -1;
                                             foreach (var inf in colInfos)
@@ -702,6 +704,7 @@ internal class ReplaceTemplate : Form
                                                 file.Status = SwFileState.Fail;
                                                 file.ErrorText = "文件【" + filePath + "】替换失败！";
                                             }
+                                            arn = 1;
                                         }
                                         else
                                         {
@@ -960,7 +963,7 @@ internal class ReplaceTemplate : Form
             {
                 judgeTemps(tem);
             }
-            Properties.Settings.Default.AutoCV_selMFiles = ofDialog.FileName.Remove(ofDialog.FileName.LastIndexOf('\\'));
+            Properties.Settings.Default.AutoCV_selMFiles = ofDialog.FileName.Remove(ofDialog.FileName.LastIndexOf(Path.DirectorySeparatorChar));
             Properties.Settings.Default.Save();
         }
     }
@@ -1287,6 +1290,7 @@ internal class ReplaceTemplate : Form
         dataGridView.TabIndex = 69;
         dataGridView.DragDrop += new DragEventHandler(dataGridView_DragDrop);
         dataGridView.DragEnter += new DragEventHandler(dataGridView_DragEnter);
+        dataGridView.KeyDown += new KeyEventHandler(lstSelFiles_KeyDown);
         // 
         // FullName
         // 
@@ -1373,7 +1377,7 @@ internal class ReplaceTemplate : Form
                 var vc = 63.0;
                 var pwidth = dwidth;
                 var pheight = dheight;
-                if (pwidth > 1189 - vc && pwidth < 1189 + vc && pheight > 84 - vc && pheight < 841 + vc)
+                if (pwidth > 1189 - vc && pwidth < 1189 + vc && pheight > 841 - vc && pheight < 841 + vc)
                 {
                     PageSize = 11;
                 }
