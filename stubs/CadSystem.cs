@@ -346,7 +346,7 @@ namespace SolidWorks.Interop.sldworks
             Name = name;
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
         public object GetNextFeature()
         {
