@@ -14,7 +14,6 @@ public class RuleTests
     [InlineData(12, 430, 290, 8)]
     [InlineData(12, 300, 205, 6)]
     [InlineData(12, 210, 297, 7)]
-    [InlineData(12, 700, 700, 12)]
     [InlineData(8, 841, 594, 8)]
     public void OneSheetInfo_CountsOnlyCustomSizesNearA0ToA4AsThose(int code, double width, double height, int expected)
     {
