@@ -254,7 +254,7 @@ internal class ReplaceTemplate : Form
 
     private void judgeTemps(string s)
     {
-        var ss = s.Substring(s.LastIndexOf('.')).ToLower();
+        var ss = Path.GetExtension(s).ToLower();
 
         if (ss == ".prtdot")
         {

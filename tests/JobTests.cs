@@ -148,6 +148,7 @@ public class JobTests
         {
             ui.Write("formats/A3.slddrt", Sheet("A3", 8, 420, 297));
             ui.Write("formats/old/A4.slddrt", Sheet("A4", 6, 297, 210));
+            ui.Write("formats/README");
             Assert.Equal(DragDropEffects.All, ui.Drop("listTemps", Path.Combine(ui.Dir, "formats"), ui.Write("p.prtdot", "config|默认")));
             Assert.Equal(new[] { "A3.slddrt", "p.prtdot" }, ui.Templates);
         }
