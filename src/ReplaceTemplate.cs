@@ -660,14 +660,12 @@ internal class ReplaceTemplate : Form
                                             var ba2 = -1;
                                             foreach (var inf in colInfos)
                                             {
-                                                // Only the last character of each match is read as
-                                                // the number. With b.sldprt.old0 and b.sldprt.old3
-                                                // present, ba2 ends at 3 and the new backup is
-                                                // b.sldprt.old4. With no backups, ba2 stays -1 and
-                                                // the first backup is .old0. A name whose suffix is
-                                                // longer than one character fails the EndsWith test
-                                                // and is not counted.
-                                                var ifn = inf.Remove(0, inf.Length - 1);
+                                                // What follows the last ".old" of each match is read
+                                                // as the number. With b.sldprt.old0 and
+                                                // b.sldprt.old12 present, ba2 ends at 12 and the new
+                                                // backup is b.sldprt.old13. With no backups, ba2
+                                                // stays -1 and the first backup is .old0.
+                                                var ifn = inf.Remove(0, inf.LastIndexOf(".old") + 4);
 
                                                 if (inf.EndsWith(".old" + ifn) && int.TryParse(ifn, out count))
                                                 {

@@ -56,7 +56,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void Start_NumbersTheBackupOnePastTheHighestOneDigitBackup()
+    public void Start_NumbersTheBackupOnePastTheHighestBackup()
     {
         using (var ui = new Ui())
         {
@@ -67,7 +67,7 @@ public class RuleTests
             ui.Write("x.sldprt.old12");
             ui.Form.AddSwFile(new[] { part });
             ui.Start(DialogResult.OK);
-            Assert.Equal(JobTests.Part, File.ReadAllLines(part + ".old4"));
+            Assert.Equal(JobTests.Part, File.ReadAllLines(part + ".old13"));
             Assert.Empty(File.ReadAllLines(part + ".old12"));
         }
     }
