@@ -571,6 +571,7 @@ internal class ReplaceTemplate : Form
                             swModel.ShowNamedView2("*全图纸", 0);
                             var swDraw = (DrawingDoc)swModel;
                             var s112 = (string[])swDraw.GetSheetNames();
+                            var sheetFailed = false;
                             foreach (var s1 in s112)
                             {
                                 swDraw.ActivateSheet(s1);
@@ -602,13 +603,16 @@ internal class ReplaceTemplate : Form
                                     {
                                         swModel.Save();
                                     }
-                                    // The status is set once per sheet, so a multi-sheet drawing
-                                    // ends with the result of its last sheet. The save prompt is
-                                    // likewise asked once per replaced sheet.
-                                    file.Status = SwFileState.Success;
+                                    // A sheet's success does not undo an earlier sheet's failure.
+                                    // The save prompt is asked once per replaced sheet.
+                                    if (!sheetFailed)
+                                    {
+                                        file.Status = SwFileState.Success;
+                                    }
                                 }
                                 else
                                 {
+                                    sheetFailed = true;
                                     file.Status = SwFileState.Fail;
                                     file.ErrorText = "文件【" + file.FullName + "】没有适合尺寸的模板用来替换！";
                                 }
