@@ -332,8 +332,7 @@ internal class ReplaceTemplate : Form
         }
 
         // Every candidate is opened as a drawing, including .prtdot, because only the current
-        // sheet's properties and format are needed. The document is closed again on the normal
-        // paths.
+        // sheet's properties and format are needed. The document is closed again on every path.
         var swModelDoc = (ModelDoc2)swApp.OpenDoc(fullName, (int)swDocumentTypes_e.swDocDRAWING);
         if (swModelDoc == null)
         {
@@ -383,6 +382,7 @@ internal class ReplaceTemplate : Form
                 if (!swSheet.SaveFormat(fileName))
                 {
                     StringOperate.Alert("转存【" + fullName + "】为.slddrt格式的时出错，请手动另存成.slddrt格式的模板，然后再试！");
+                    swApp.CloseDoc(swModelDoc.GetPathName());
                     return;
                 }
             }
@@ -703,6 +703,7 @@ internal class ReplaceTemplate : Form
                                             }
                                             else
                                             {
+                                                swApp.CloseDoc(newPartDoc.GetTitle());
                                                 file.Status = SwFileState.Fail;
                                                 file.ErrorText = "文件【" + filePath + "】替换失败！";
                                             }
