@@ -285,7 +285,7 @@ internal class ReplaceTemplate : Form
                             listTemps.Items.Add(s);
                         }
                     }
-                    if (k == n - 1 && sp.ToLower() != ".prtdot")
+                    if (k == n - 1 && sp.ToLower() != ".prtdot" && !isOld)
                     {
                         listTemps.Items.Add(s);
                     }
@@ -521,7 +521,7 @@ internal class ReplaceTemplate : Form
 
     private void listTemps_DragEnter(object sender, DragEventArgs e)
     {
-        e.Effect = DragDropEffects.All;
+        e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.All : DragDropEffects.None;
     }
 
     private void btnOK_Click(object sender, EventArgs e)
