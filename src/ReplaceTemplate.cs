@@ -67,7 +67,7 @@ internal class ReplaceTemplate : Form
     private SldWorks swApp;
     private List<OneSheetInfo> tempSheetInfos = new List<OneSheetInfo>();
     private List<CustomProperty> G_list_CusPrty = new List<CustomProperty>();
-    private List<ConfSpecifyProperty> G_list_ConfSpicyPrty = new List<ConfSpecifyProperty>();
+    private List<ConfSpecifyProperty> G_list_ConfSpecifyPrty = new List<ConfSpecifyProperty>();
 
     internal ReplaceTemplate()
     {
@@ -98,10 +98,10 @@ internal class ReplaceTemplate : Form
 
     private void btnSelFile_Click(object sender, EventArgs e)
     {
-        var fileLost = FilesSelectionBoxs("图纸文件(*.slddrw)|*.slddrw|零件文件(*.sldprt)|*.sldprt|All files (*.*)|*.sld*");
-        if (fileLost != null)
+        var fileList = FilesSelectionBox("图纸文件(*.slddrw)|*.slddrw|零件文件(*.sldprt)|*.sldprt|All files (*.*)|*.sld*");
+        if (fileList != null)
         {
-            AddSwFile(fileLost);
+            AddSwFile(fileList);
         }
     }
 
@@ -117,16 +117,16 @@ internal class ReplaceTemplate : Form
                 // ignores case, so the same file added under different casing appears twice.
                 if (_listSwFile.Find(file => file.FullName == filename) == null)
                 {
-                    var swFiel = new SwFile(filename);
-                    _listSwFile.Add(swFiel);
+                    var swFile = new SwFile(filename);
+                    _listSwFile.Add(swFile);
                 }
             }
         }
-        DgvBanding();
+        DgvBinding();
     }
 
 
-    public static string[] FilesSelectionBoxs(string fileType)
+    public static string[] FilesSelectionBox(string fileType)
     {
         var ofd = new OpenFileDialog { Multiselect = true, Title = "请选择文件", Filter = fileType };
         if (ofd.ShowDialog() == DialogResult.OK)
@@ -172,9 +172,9 @@ internal class ReplaceTemplate : Form
 
     public void FileString(string fileName)
     {
-        var swFiel = new SwFile(fileName);
-        _listSwFile.Add(swFiel);
-        DgvBanding();
+        var swFile = new SwFile(fileName);
+        _listSwFile.Add(swFile);
+        DgvBinding();
     }
 
     private void btnDelFile_Click(object sender, EventArgs e)
@@ -199,11 +199,11 @@ internal class ReplaceTemplate : Form
             {
                 _listSwFile.Remove(f);
             }
-            DgvBanding();
+            DgvBinding();
         }
     }
 
-    public void DgvBanding()
+    public void DgvBinding()
     {
         // A List<T> does not notify the grid of changes, so the DataSource is reset to null and
         // rebound to make it show the current contents.
@@ -212,7 +212,7 @@ internal class ReplaceTemplate : Form
         dataGridView.ClearSelection();
     }
 
-    private void lstSelFiles_KeyDown(object sender, KeyEventArgs e)
+    private void dataGridView_KeyDown(object sender, KeyEventArgs e)
     {
         if (e.KeyCode == Keys.Delete)
         {
@@ -453,7 +453,7 @@ internal class ReplaceTemplate : Form
                     Value = valOut,
                     ResolveVal = resValOut
                 };
-                G_list_ConfSpicyPrty.Add(prty);
+                G_list_ConfSpecifyPrty.Add(prty);
             }
         }
         swApp.CloseDoc(swModel.GetTitle());
@@ -825,12 +825,12 @@ internal class ReplaceTemplate : Form
         if (chbCpyConf.Checked)
         {
             var swAcConfPropMgr = (CustomPropertyManager)newPartDoc.ConfigurationManager.ActiveConfiguration.CustomPropertyManager;
-            for (var i = 0; i < G_list_ConfSpicyPrty.Count; i++)
+            for (var i = 0; i < G_list_ConfSpecifyPrty.Count; i++)
             {
-                var old_ConfSpicyPrty = G_list_ConfSpicyPrty[i];
-                var sName = old_ConfSpicyPrty.Name;
-                int swType = old_ConfSpicyPrty.Type;
-                var sVal = old_ConfSpicyPrty.Value;
+                var old_ConfSpecifyPrty = G_list_ConfSpecifyPrty[i];
+                var sName = old_ConfSpecifyPrty.Name;
+                int swType = old_ConfSpecifyPrty.Type;
+                var sVal = old_ConfSpecifyPrty.Value;
                 if (swAcConfPropMgr.Add2(sName, swType, sVal) != 1)
                 {
                     swAcConfPropMgr.Set(sName, sVal);
@@ -841,7 +841,7 @@ internal class ReplaceTemplate : Form
         // properties from being added to the next part, because AddOnePartProperty only ever
         // appends.
         G_list_CusPrty.Clear();
-        G_list_ConfSpicyPrty.Clear();
+        G_list_ConfSpecifyPrty.Clear();
     }
 
     /// <summary>
@@ -977,10 +977,10 @@ internal class ReplaceTemplate : Form
         {
             return;
         }
-        var fileLost = e.Data.GetData(DataFormats.FileDrop) as string[];
-        if (fileLost != null)
+        var fileList = e.Data.GetData(DataFormats.FileDrop) as string[];
+        if (fileList != null)
         {
-            AddSwFile(fileLost);
+            AddSwFile(fileList);
         }
     }
 
@@ -1293,7 +1293,7 @@ internal class ReplaceTemplate : Form
         dataGridView.TabIndex = 69;
         dataGridView.DragDrop += new DragEventHandler(dataGridView_DragDrop);
         dataGridView.DragEnter += new DragEventHandler(dataGridView_DragEnter);
-        dataGridView.KeyDown += new KeyEventHandler(lstSelFiles_KeyDown);
+        dataGridView.KeyDown += new KeyEventHandler(dataGridView_KeyDown);
         // 
         // FullName
         // 
