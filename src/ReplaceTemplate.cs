@@ -254,9 +254,9 @@ internal class ReplaceTemplate : Form
 
     private void judgeTemps(string s)
     {
-        var ss = Path.GetExtension(s).ToLower();
+        var extension = Path.GetExtension(s).ToLower();
 
-        if (ss == ".prtdot")
+        if (extension == ".prtdot")
         {
             if (listTemps.Items.Count == 0)
             {
@@ -268,8 +268,8 @@ internal class ReplaceTemplate : Form
                 var isOld = false;
                 for (var k = 0; k < n; k++)
                 {
-                    var sp = ((string)listTemps.Items[k]).Substring(((string)listTemps.Items[k]).LastIndexOf('.')).ToLower();
-                    if (sp == ".prtdot" && !isOld)
+                    var ext = ((string)listTemps.Items[k]).Substring(((string)listTemps.Items[k]).LastIndexOf('.')).ToLower();
+                    if (ext == ".prtdot" && !isOld)
                     {
                         isOld = true;
                         if (MessageBox.Show("已选择一个零件模板！" + Environment.NewLine + Environment.NewLine
@@ -285,7 +285,7 @@ internal class ReplaceTemplate : Form
                             listTemps.Items.Add(s);
                         }
                     }
-                    if (k == n - 1 && sp.ToLower() != ".prtdot" && !isOld)
+                    if (k == n - 1 && ext != ".prtdot" && !isOld)
                     {
                         listTemps.Items.Add(s);
                     }
@@ -310,7 +310,7 @@ internal class ReplaceTemplate : Form
                         AddOneDrwTemplate(s);
                         return;
                     }
-                    if (k == n - 1 && ext.ToLower() == ".prtdot")
+                    if (k == n - 1 && ext == ".prtdot")
                     {
                         AddOneDrwTemplate(s);
                     }
@@ -498,22 +498,22 @@ internal class ReplaceTemplate : Form
         Cursor = Cursors.Default;
         var s = (string[])e.Data.GetData(DataFormats.FileDrop);
 
-        foreach (var filess in s)
+        foreach (var path in s)
         {
-            if (File.Exists(filess))
+            if (File.Exists(path))
             {
-                judgeTemps(filess);
+                judgeTemps(path);
             }
             else
             {
                 // Any dropped path that is not an existing file is treated as a folder, and only
                 // that folder's top-level files are offered.
-                var dirPath = new DirectoryInfo(filess);
+                var dirPath = new DirectoryInfo(path);
                 var fileList = dirPath.GetFiles();
 
-                foreach (var files in fileList)
+                foreach (var file in fileList)
                 {
-                    judgeTemps(files.FullName);
+                    judgeTemps(file.FullName);
                 }
             }
         }
@@ -541,7 +541,7 @@ internal class ReplaceTemplate : Form
             return;
         }
 
-        int arn;
+        int partTemplateUsed;
         if (
             MessageBox.Show(
                 "替换零件模板会导致装配体配合关系丢失、会改变零件内部ID、多配置零件会丢失配置、会导致对应的工程图出问题！" + Environment.NewLine
@@ -551,7 +551,7 @@ internal class ReplaceTemplate : Form
         {
             foreach (var file in _listSwFile)
             {
-                arn = 0;
+                partTemplateUsed = 0;
                 // Files that already succeeded are skipped, so pressing Start again only retries
                 // failed or untouched files.
                 if (file.Status != SwFileState.Success)
@@ -570,25 +570,25 @@ internal class ReplaceTemplate : Form
                             }
                             swModel.ShowNamedView2("*全图纸", 0);
                             var swDraw = (DrawingDoc)swModel;
-                            var s112 = (string[])swDraw.GetSheetNames();
+                            var sheetNames = (string[])swDraw.GetSheetNames();
                             var sheetFailed = false;
-                            foreach (var s1 in s112)
+                            foreach (var sheetName in sheetNames)
                             {
-                                swDraw.ActivateSheet(s1);
+                                swDraw.ActivateSheet(sheetName);
                                 var swSheet = (Sheet)swDraw.GetCurrentSheet();
 
-                                var size1 = (double[])swSheet.GetProperties();
-                                var info1 = new OneSheetInfo(s1, size1);
+                                var sheetSize = (double[])swSheet.GetProperties();
+                                var sheetInfo = new OneSheetInfo(sheetName, sheetSize);
 
-                                var info = getConfigTemplate(ref info1);
-                                if (info != null)
+                                var templateInfo = getConfigTemplate(ref sheetInfo);
+                                if (templateInfo != null)
                                 {
-                                    var templateIn = info.templateIn;
+                                    var templateIn = templateInfo.templateIn;
                                     // Every value except the format file and, when sizes are not
                                     // forced equal, the scale and dimensions comes from the
                                     // sheet's own properties. This keeps projection and scale
                                     // denominator unchanged.
-                                    swDraw.SetupSheet5(s1, info1.PageSize, templateIn, info1.scale1, info1.scale2, info1.firstAngle, info.fileName, info1.dwidth, info1.dheight, "默认", true);
+                                    swDraw.SetupSheet5(sheetName, sheetInfo.PageSize, templateIn, sheetInfo.scale1, sheetInfo.scale2, sheetInfo.firstAngle, templateInfo.fileName, sheetInfo.dwidth, sheetInfo.dheight, "默认", true);
                                     swModel.ForceRebuild3(false);
 
                                     if (chbCheckOK.Checked)
@@ -627,11 +627,11 @@ internal class ReplaceTemplate : Form
 
                             var warn = -1;
                             var erro = -1;
-                            var swModel1 = swApp.OpenDoc6(filePath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref warn, ref erro);
+                            var swPart = swApp.OpenDoc6(filePath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref warn, ref erro);
 
                             // A part that cannot be opened is marked as failed with its error text,
                             // as a drawing that cannot be opened is.
-                            if (swModel1 == null)
+                            if (swPart == null)
                             {
                                 file.Status = SwFileState.Fail;
                                 file.ErrorText = "文件【" + file.FullName + "】没有打开成功！";
@@ -640,55 +640,53 @@ internal class ReplaceTemplate : Form
                             // AddOnePartProperty closes the source part and returns false for a
                             // skipped multi-configuration part. In that case nothing is replaced
                             // and the file's status is left as it was.
-                            if (AddOnePartProperty((ModelDoc2)swModel1))
+                            if (AddOnePartProperty(swPart))
                             {
                                 foreach (var item in listTemps.Items)
                                 {
-                                    var it = item.ToString();
-                                    if (it.IndexOf(".") != -1)
+                                    var template = item.ToString();
+                                    if (template.IndexOf(".") != -1)
                                     {
-                                        if (it.Substring(it.LastIndexOf('.')).ToLower() == ".prtdot" && arn == 0)
+                                        if (template.Substring(template.LastIndexOf('.')).ToLower() == ".prtdot" && partTemplateUsed == 0)
                                         {
-                                            var newPartDoc = (ModelDoc2)swApp.NewDocument(it, 12, 0.0, 0.0);
+                                            var newPartDoc = (ModelDoc2)swApp.NewDocument(template, 12, 0.0, 0.0);
                                             GetNewProperty(newPartDoc, filePath);
 
                                             // The pattern is built from the part's file name: for
-                                            // C:\a\b.sldprt, Substring gives "\b.sldprt", lastStr
+                                            // C:\a\b.sldprt, Substring gives "\b.sldprt", pattern
                                             // becomes "*\b.sldprt.old*", and removing the first
                                             // two characters leaves "b.sldprt.old*". It is
                                             // searched only in the part's own folder.
-                                            var lastStr = "*" + filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar)) + ".old*";
-                                            lastStr = lastStr.Remove(0, 2);
-                                            var colInfos = Directory.GetFiles(filePath.Remove(filePath.LastIndexOf(Path.DirectorySeparatorChar)), lastStr);
+                                            var pattern = "*" + filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar)) + ".old*";
+                                            pattern = pattern.Remove(0, 2);
+                                            var backups = Directory.GetFiles(filePath.Remove(filePath.LastIndexOf(Path.DirectorySeparatorChar)), pattern);
                                             var count = 0;
-                                            var ba2 = -1;
-                                            foreach (var inf in colInfos)
+                                            var highest = -1;
+                                            foreach (var backup in backups)
                                             {
                                                 // What follows the last ".old" of each match is read
                                                 // as the number. With b.sldprt.old0 and
-                                                // b.sldprt.old12 present, ba2 ends at 12 and the new
-                                                // backup is b.sldprt.old13. With no backups, ba2
+                                                // b.sldprt.old12 present, highest ends at 12 and the new
+                                                // backup is b.sldprt.old13. With no backups, highest
                                                 // stays -1 and the first backup is .old0.
-                                                var ifn = inf.Remove(0, inf.LastIndexOf(".old") + 4);
+                                                var number = backup.Remove(0, backup.LastIndexOf(".old") + 4);
 
-                                                if (inf.EndsWith(".old" + ifn) && int.TryParse(ifn, out count))
+                                                if (backup.EndsWith(".old" + number) && int.TryParse(number, out count))
                                                 {
-                                                    if (ba2 < count)
+                                                    if (highest < count)
                                                     {
-                                                        ba2 = count;
+                                                        highest = count;
                                                     }
                                                 }
                                             }
-                                            count = ba2 + 1;
-
-                                            var cout1 = count.ToString();
+                                            count = highest + 1;
 
                                             // ChangeExtension inserts the dot, so C:\a\b.sldprt
                                             // becomes C:\a\b.New.SLDPRT. The new part is saved
                                             // there first, so the original is untouched if the
                                             // save fails.
-                                            var filn = Path.ChangeExtension(filePath, "New.SLDPRT");
-                                            if (newPartDoc.SaveAs3(filn, 0, 2) == 0)
+                                            var newFilePath = Path.ChangeExtension(filePath, "New.SLDPRT");
+                                            if (newPartDoc.SaveAs3(newFilePath, 0, 2) == 0)
                                             {
                                                 swApp.CloseDoc(newPartDoc.GetTitle());
 
@@ -697,8 +695,8 @@ internal class ReplaceTemplate : Form
                                                 // File.Move throws when the target already exists.
                                                 // If either move throws, the exception leaves this
                                                 // loop.
-                                                File.Move(filePath, filePath + ".old" + cout1);
-                                                File.Move(filn, filePath);
+                                                File.Move(filePath, filePath + ".old" + count);
+                                                File.Move(newFilePath, filePath);
                                                 file.Status = SwFileState.Success;
                                             }
                                             else
@@ -707,11 +705,11 @@ internal class ReplaceTemplate : Form
                                                 file.Status = SwFileState.Fail;
                                                 file.ErrorText = "文件【" + filePath + "】替换失败！";
                                             }
-                                            arn = 1;
+                                            partTemplateUsed = 1;
                                         }
                                         else
                                         {
-                                            if (arn != 0)
+                                            if (partTemplateUsed != 0)
                                             {
                                                 break;
                                             }
@@ -824,7 +822,7 @@ internal class ReplaceTemplate : Form
         //********复制配置特定属性**********//
         if (chbCpyConf.Checked)
         {
-            var swAcConfPropMgr = (CustomPropertyManager)newPartDoc.ConfigurationManager.ActiveConfiguration.CustomPropertyManager;
+            var swAcConfPropMgr = newPartDoc.ConfigurationManager.ActiveConfiguration.CustomPropertyManager;
             for (var i = 0; i < G_list_ConfSpecifyPrty.Count; i++)
             {
                 var old_ConfSpecifyPrty = G_list_ConfSpecifyPrty[i];
@@ -1377,34 +1375,32 @@ internal class ReplaceTemplate : Form
             // stay 12.
             if (PageSize == 12)//如果是自定义尺寸，判断是否能归纳成A0-A4标准图幅
             {
-                var vc = 63.0;
-                var pwidth = dwidth;
-                var pheight = dheight;
-                if (pwidth > 1189 - vc && pwidth < 1189 + vc && pheight > 841 - vc && pheight < 841 + vc)
+                var tolerance = 63.0;
+                if (dwidth > 1189 - tolerance && dwidth < 1189 + tolerance && dheight > 841 - tolerance && dheight < 841 + tolerance)
                 {
                     PageSize = 11;
                 }
                 else
                 {
-                    if (pwidth > 841 - vc && pwidth < 841 + vc && pheight > 594 - vc && pheight < 594 + vc)
+                    if (dwidth > 841 - tolerance && dwidth < 841 + tolerance && dheight > 594 - tolerance && dheight < 594 + tolerance)
                     {
                         PageSize = 10;
                     }
                     else
                     {
-                        if (pwidth > 594 - vc && pwidth < 594 + vc && pheight > 420 - vc && pheight < 420 + vc)
+                        if (dwidth > 594 - tolerance && dwidth < 594 + tolerance && dheight > 420 - tolerance && dheight < 420 + tolerance)
                         {
                             PageSize = 9;
                         }
                         else
                         {
-                            if (pwidth > 420 - vc && pwidth < 444 + vc && pheight > 297 - vc && pheight < 297 + vc)
+                            if (dwidth > 420 - tolerance && dwidth < 444 + tolerance && dheight > 297 - tolerance && dheight < 297 + tolerance)
                             {
                                 PageSize = 8;
                             }
                             else
                             {
-                                if (pwidth > 297 - vc && pwidth < 320 + vc && pheight > 210 - vc && pheight < 210 + vc)
+                                if (dwidth > 297 - tolerance && dwidth < 320 + tolerance && dheight > 210 - tolerance && dheight < 210 + tolerance)
                                 {
                                     PageSize = 6;
                                 }
@@ -1413,7 +1409,7 @@ internal class ReplaceTemplate : Form
                                     // This test swaps the roles of width and height compared with
                                     // the branch above, so the same paper used upright maps to 7
                                     // rather than 6.
-                                    if (pheight > 297 - vc && pheight < 320 + vc && pwidth > 210 - vc && pwidth < 210 + vc)
+                                    if (dheight > 297 - tolerance && dheight < 320 + tolerance && dwidth > 210 - tolerance && dwidth < 210 + tolerance)
                                     {
                                         PageSize = 7;
                                     }
